@@ -60,12 +60,10 @@ namespace IP_to_Country_Lib
 
         public void SetRange(long From, long To)
         {
-            // Both ends are assigned before the check, so a failed call leaves the entity holding
-            // the invalid range.
+            if (From > To)
+                throw new ArgumentException("'To' range value should be greater than 'From'");
             m_IPFrom = From;
             m_IPTo = To;
-            if (m_IPFrom > m_IPTo)
-                throw new ArgumentException("'To' range value should be greater than 'From'");
         }
     }
 
@@ -162,10 +160,9 @@ namespace IP_to_Country_Lib
 
         public Country SelectSingle(long IpFrom, long IpTo, string Code2, string Code3, string Name)
         {
-            // Name is not compared; entries differing only by name match the same way.
             return m_Countries.Find(country => country.IPFrom == IpFrom &&
                 IpTo == country.IPTo && Code2 == country.CountryCode2 &&
-                Code3 == country.CountryCode3);
+                Code3 == country.CountryCode3 && Name == country.CountryName);
         }
 
         public void Add(Country country)
