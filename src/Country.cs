@@ -73,7 +73,7 @@ namespace IP_to_Country_Lib
         {
             IPAddress address;
             address = IPAddress.Parse(IpAddress);
-            return ConvertIpToLong(IpAddress);
+            return IpToLong(address);
         }
 
         public static long IpToLong(IPAddress IpAddress)
@@ -146,7 +146,8 @@ namespace IP_to_Country_Lib
 
         public Country SelectSingle(IPAddress ip)
         {
-            if (ip == null) return null;
+            if (ip == null || ip.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
+                return null;
             long iplong = IpConvertHelper.IpToLong(ip);
             return SelectSingle(iplong);
         }
@@ -183,9 +184,10 @@ namespace IP_to_Country_Lib
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
-                    // Fields are split on every comma, so no value, including the name, may
-                    // contain one. Each line needs at least five fields or the indexing throws.
-                    string[] substr = line.Split(new char[] { ',' });
+                    // Fields are split on commas outside quotes, so a quoted value may contain
+                    // one. Each line needs at least five fields or the indexing throws.
+                    string[] substr = System.Text.RegularExpressions.Regex.Split(line,
+                        ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
                     // Quotes become spaces and are then trimmed, which strips the quoting that
                     // SaveToFile writes.
                     substr[0] = substr[0].Replace('"', ' ');

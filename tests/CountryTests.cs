@@ -75,11 +75,14 @@ namespace IP_to_Country_Lib.Tests
             string path = Path.GetTempFileName();
             try
             {
-                MakeCollection().SaveToFile(path);
+                CountryCollection saved = MakeCollection();
+                saved.Add(new Country(500, 600, "KR", "KOR", "KOREA, REPUBLIC OF"));
+                saved.SaveToFile(path);
                 CountryCollection loaded = new CountryCollection();
                 loaded.Add(new Country(0, 50, "US", "USA", "UNITED STATES"));
                 loaded.LoadFromFile(path);
-                Assert.Equal(2, loaded.SelectAll().Count);
+                Assert.Equal(3, loaded.SelectAll().Count);
+                Assert.NotNull(loaded.SelectSingle(500, 600, "KR", "KOR", "KOREA, REPUBLIC OF"));
                 Assert.NotNull(loaded.SelectSingle(100, 200, "AU", "AUS", "AUSTRALIA"));
                 Assert.NotNull(loaded.SelectSingle(300, 400, "FR", "FRA", "FRANCE"));
 
