@@ -71,9 +71,7 @@ namespace IP_to_Country_Lib
     {
         public static long IpToLong(string IpAddress)
         {
-            IPAddress address;
-            address = IPAddress.Parse(IpAddress);
-            return IpToLong(address);
+            return IpToLong(IPAddress.Parse(IpAddress));
         }
 
         public static long IpToLong(IPAddress IpAddress)
@@ -148,8 +146,7 @@ namespace IP_to_Country_Lib
         {
             if (ip == null || ip.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
                 return null;
-            long iplong = IpConvertHelper.IpToLong(ip);
-            return SelectSingle(iplong);
+            return SelectSingle(IpConvertHelper.IpToLong(ip));
         }
 
         public Country SelectSingle(long ip)
